@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
@@ -12,7 +11,6 @@ using System.Windows.Shapes;
 using System.Windows.Media.Imaging;
 using MultiTouch.Behaviors.WP7;
 
-using Microsoft.Phone;
 using Microsoft.Phone.Tasks;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;

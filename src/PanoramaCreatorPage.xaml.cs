@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Media.Effects;
 using Microsoft.Phone.Controls;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
@@ -17,8 +16,6 @@ using System.Windows.Interactivity;
 using System.Windows.Threading;
 using Microsoft.Phone.Tasks;
 using System.Windows.Navigation;
-using Microsoft.Phone.Scheduler;
-using System.Windows.Resources;
 using System.Windows.Input;
 
 namespace WPA_PanoramaImage
@@ -390,6 +387,7 @@ namespace WPA_PanoramaImage
                 int heightPicture = (int)((double)widthPicture * mp.Height / mp.Width);
 
                 BitmapImage bi = new BitmapImage();
+                mp.Img.Position = 0;
                 bi.SetSource(mp.Img);
 
                 WriteableBitmap allbm = new WriteableBitmap(bi);
@@ -427,7 +425,7 @@ namespace WPA_PanoramaImage
 
         }
 
-        private void saveCreatedImage(object sender, RoutedEventArgs e)
+        private void saveCreatedImage(object sender, EventArgs e)
         {
             if (openPictures.Count > 0)
             {

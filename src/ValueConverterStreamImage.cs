@@ -22,8 +22,9 @@ namespace WPA_PanoramaImage
             if (texture != null)
             {
                 BitmapImage img = new BitmapImage();
-                // SetSource reads from the stream's current position, so a stream already read to
-                // the end cannot be decoded again here.
+                // SetSource reads from the stream's current position, so the stream is rewound to
+                // decode it again.
+                texture.Position = 0;
                 img.SetSource(texture);
 
                 return img;
