@@ -382,12 +382,10 @@ namespace System.Windows.Media
 
     public class FontFamily
     {
+        /// <summary>Only named: nothing is drawn.</summary>
         public FontFamily(string familyName)
         {
-            Source = familyName;
         }
-
-        public string Source { get; private set; }
     }
 
     public enum Stretch { Uniform }

@@ -114,15 +114,16 @@ namespace PhoneHost
         public static string Screen()
         {
             var text = new StringBuilder(Page.GetType().Name + " (" + Page.Orientation + ")\n");
-            Write(text, Page, 1);
+            Write(text, Page, 1, 1);
             if (Page.ApplicationBar != null)
                 text.AppendLine("app bar: " + string.Join(" | ", Page.ApplicationBar.Buttons.OfType<ApplicationBarIconButton>().Select(b => b.Text + (b.IsEnabled ? "" : " (disabled)"))));
             return text.ToString();
         }
 
-        static void Write(StringBuilder text, UIElement e, int depth)
+        static void Write(StringBuilder text, UIElement e, int depth, double opacity)
         {
             if (e.Visibility == Visibility.Collapsed) return;
+            opacity *= e.Opacity;
             string value = e is TextBlock t ? t.Text
                 : e is TextBox box ? "[" + box.Text + "]"
                 : e is CheckBox check ? (check.IsChecked == true ? "[x]" : "[ ]")
@@ -133,9 +134,9 @@ namespace PhoneHost
             if (value != null)
             {
                 string name = ((FrameworkElement)e).Name;
-                text.AppendLine(new string(' ', 2 * depth) + e.GetType().Name + (name == null ? "" : " " + name) + ": " + value + (e.Opacity < 1 ? " (opacity " + e.Opacity + ")" : ""));
+                text.AppendLine(new string(' ', 2 * depth) + e.GetType().Name + (name == null ? "" : " " + name) + ": " + value + (opacity < 1 ? " (opacity " + opacity + ")" : ""));
             }
-            foreach (var kid in e.Kids) Write(text, kid, value != null ? depth + 1 : depth);
+            foreach (var kid in e.Kids) Write(text, kid, value != null ? depth + 1 : depth, opacity);
         }
 
         static IEnumerable<UIElement> All(UIElement e)

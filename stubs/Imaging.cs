@@ -27,10 +27,12 @@ namespace System.Windows.Media.Imaging
 
     public class BitmapImage : BitmapSource
     {
-        /// <summary>Decodes the image from the stream's current position.</summary>
+        /// <summary>Decodes the bytes from the stream's current position to its end.</summary>
         public void SetSource(Stream streamSource)
         {
-            var image = StbImageSharp.ImageResult.FromStream(streamSource, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+            var rest = new MemoryStream();
+            streamSource.CopyTo(rest);
+            var image = StbImageSharp.ImageResult.FromMemory(rest.ToArray(), StbImageSharp.ColorComponents.RedGreenBlueAlpha);
             Init(image.Width, image.Height);
             byte[] d = image.Data;
             for (int i = 0; i < pixels.Length; i++) pixels[i] = d[4 * i + 3] << 24 | d[4 * i] << 16 | d[4 * i + 1] << 8 | d[4 * i + 2];

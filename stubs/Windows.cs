@@ -68,11 +68,6 @@ namespace System.Windows
             if (handler != null) handler(this, new MouseButtonEventArgs());
         }
 
-        internal void RaiseMouseLeave()
-        {
-            if (MouseLeave != null) MouseLeave(this, new MouseEventArgs());
-        }
-
         internal void RaiseSlide(bool started)
         {
             if (started && ManipulationStarted != null) ManipulationStarted(this, new ManipulationStartedEventArgs());
