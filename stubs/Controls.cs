@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Automation.Provider;
 using System.Windows.Markup;
@@ -82,11 +81,8 @@ namespace System.Windows.Controls
     /// <summary>A row height as written ("Auto", "*", a number); rows are not laid out here.</summary>
     public struct GridLength
     {
-        readonly string text;
-
         internal GridLength(string text)
         {
-            this.text = text;
         }
     }
 
@@ -305,14 +301,8 @@ namespace System.Windows.Controls
             set
             {
                 itemsSource = value;
-                if (value is INotifyCollectionChanged changing) changing.CollectionChanged += (s, e) => Fill();
-                Fill();
+                Items = itemsSource.Cast<object>().Select(item => new ContentControl { Parent = this, ContentTemplate = ItemTemplate, Content = item }).ToList();
             }
-        }
-
-        void Fill()
-        {
-            Items = itemsSource.Cast<object>().Select(item => new ContentControl { Parent = this, ContentTemplate = ItemTemplate, Content = item }).ToList();
         }
 
         internal override IEnumerable<UIElement> Kids { get { return Items; } }
@@ -372,12 +362,10 @@ namespace System.Windows.Media
 
     public class SolidColorBrush : Brush
     {
+        /// <summary>Only named: nothing is drawn.</summary>
         public SolidColorBrush(Color color)
         {
-            Color = color;
         }
-
-        public Color Color { get; set; }
     }
 
     public class FontFamily

@@ -85,8 +85,6 @@ namespace Microsoft.Phone.Controls
         public event NavigatedEventHandler Navigated;
         public event NavigationFailedEventHandler NavigationFailed;
 
-        internal override IEnumerable<UIElement> Kids { get { return new[] { (UIElement)Content }; } }
-
         public bool Navigate(Uri source)
         {
             Dispatcher.BeginInvoke(() => Go(source));

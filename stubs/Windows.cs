@@ -167,7 +167,7 @@ namespace System.Windows
         /// <summary>An exception out of queued work goes to UnhandledException; unhandled there, it is thrown on.</summary>
         internal bool Handles(Exception exception)
         {
-            var args = new ApplicationUnhandledExceptionEventArgs(exception);
+            var args = new ApplicationUnhandledExceptionEventArgs();
             if (UnhandledException != null) UnhandledException(this, args);
             return args.Handled;
         }
@@ -243,11 +243,9 @@ namespace System.Windows
     {
         public RoutedPropertyChangedEventArgs(T oldValue, T newValue)
         {
-            OldValue = oldValue;
             NewValue = newValue;
         }
 
-        public T OldValue { get; private set; }
         public T NewValue { get; private set; }
     }
 
@@ -255,12 +253,6 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception exception)
-        {
-            ExceptionObject = exception;
-        }
-
-        public Exception ExceptionObject { get; private set; }
         public bool Handled { get; set; }
     }
 }
