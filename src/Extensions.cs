@@ -40,9 +40,9 @@ namespace WPA_PanoramaImage {
             double CosOfAngle = Math.Cos(Degrees);
 
             // Loops start at minus the offset so that target index (y + deltaY, x + deltaX) begins
-            // at 0.
+            // at 0, and end where it reaches the canvas's width, so no row wraps into the next.
             for (int y = -deltaY; y < bmSource.PixelHeight; y++)
-                for (int x = -deltaX; x < bmSource.PixelWidth; x++) {
+                for (int x = -deltaX; x < bmSource.PixelWidth - deltaX; x++) {
                     // Inverse mapping: for each target pixel the source pixel is looked up, which
                     // avoids holes in the result; truncation gives nearest-neighbour sampling.
                     int xOriginal = (int)((x) * CosOfAngle - (y) * SinOfAngle);
@@ -83,12 +83,10 @@ namespace WPA_PanoramaImage {
             int originalWidth = bm.PixelWidth, originalHeight = bm.PixelHeight;
             int centerX = originalWidth / 2, centerY = originalHeight / 2;
 
-            // Side length is |sin|*w + |cos|*w using only the width, e.g. w = 100 at 45 degrees
-            // gives ceil(141.42) = 142; the height is not used.
-            int newWidth = (int)Math.Ceiling((Math.Abs(Math.Sin(Degrees / 57.29577951308232) * originalWidth) + Math.Abs(Math.Cos(Degrees / 57.29577951308232) * originalWidth)));
-            // The output is square, so a tall image taller than this side is cut off at top and
-            // bottom.
-            int newHeight = newWidth;
+            // The output is the rotated image's bounding box, e.g. 100 x 50 at 45 degrees gives
+            // ceil(106.07) = 107 on each side.
+            int newWidth = (int)Math.Ceiling((Math.Abs(Math.Sin(Degrees / 57.29577951308232) * originalHeight) + Math.Abs(Math.Cos(Degrees / 57.29577951308232) * originalWidth)));
+            int newHeight = (int)Math.Ceiling((Math.Abs(Math.Sin(Degrees / 57.29577951308232) * originalWidth) + Math.Abs(Math.Cos(Degrees / 57.29577951308232) * originalHeight)));
 
             int newCenterX = newWidth / 2, newCenterY = newHeight / 2;
 

@@ -129,9 +129,9 @@ namespace WPA_PanoramaImage
 
         void _cameraCaptureTask_Completed(object sender, Microsoft.Phone.Tasks.PhotoResult e)
         {
-            if (e.TaskResult == TaskResult.Cancel)
+            if (e.TaskResult != TaskResult.OK)
             {
-                // User dismissed the camera UI.
+                // User dismissed the camera UI, or the camera failed.
                 // Just rest back and wait until the user chooses what to do next.
                 return;
             }
@@ -685,9 +685,9 @@ namespace WPA_PanoramaImage
                 {
                     if (i != j)
                     {
-                        // A pixel exactly at its picture's centre has distance 0, so this division
-                        // yields infinity or NaN.
-                        d.Add(pixs[j].Distance / cur.Distance);
+                        // A pixel exactly at its picture's centre counts as 1 pixel away, so the
+                        // division stays finite.
+                        d.Add(pixs[j].Distance / Math.Max(cur.Distance, 1));
                     }
                 }
                 distances.Add(d.Average());
@@ -845,8 +845,9 @@ namespace WPA_PanoramaImage
             foreach (myPicture p in openPictures)
             {
                 // Touch behaviours are disabled during button moves so a finger on the button does
-                // not also drag a picture. EnabledOld keeps each lock state to restore on release.
-                p.Behavior.EnabledOld = p.Behavior.Enabled;
+                // not also drag a picture. EnabledOld keeps each lock state to restore on release,
+                // saved only when no move or zoom is running yet.
+                if (clickedNumber == -1 && zoomingNumber == -1) p.Behavior.EnabledOld = p.Behavior.Enabled;
                 p.Behavior.Enabled = false;
             }
             clickedButton = sender as Button;
@@ -942,7 +943,7 @@ namespace WPA_PanoramaImage
         {
             foreach (myPicture p in openPictures)
             {
-                p.Behavior.EnabledOld = p.Behavior.Enabled;
+                if (clickedNumber == -1 && zoomingNumber == -1) p.Behavior.EnabledOld = p.Behavior.Enabled;
                 p.Behavior.Enabled = false;
             }
 
@@ -1007,11 +1008,8 @@ namespace WPA_PanoramaImage
                         {
                             CompositeTransform ct = mp.Behavior.Transform;
 
-                            // This reverses zoom-in step by step: divide by 1.02 and add back the
-                            // same orientation-dependent offsets.
-                            ct.TranslateX /= 1.02;
-                            ct.TranslateY /= 1.02;
-
+                            // This reverses zoom-in step by step: add back the same
+                            // orientation-dependent offsets, then divide by 1.02.
                             if (Orientation == PageOrientation.Landscape ||
                             Orientation == PageOrientation.LandscapeRight ||
                             Orientation == PageOrientation.LandscapeLeft)
@@ -1024,6 +1022,9 @@ namespace WPA_PanoramaImage
                                 ct.TranslateX += 4.8;
                                 ct.TranslateY += 8.0;
                             }
+
+                            ct.TranslateX /= 1.02;
+                            ct.TranslateY /= 1.02;
 
                             ct.ScaleX /= 1.02;
                             ct.ScaleY /= 1.02;

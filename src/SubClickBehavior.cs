@@ -31,8 +31,9 @@ namespace WPA_PanoramaImage {
                 VisualStateManager.GoToState(child, "Normal", true);            
             }
             // The click fires only if the press started on this panel and the pointer did not
-            // leave it in between; a disabled button never sets the flag.
+            // leave it in between; a disabled button never sets the flag, and each click uses it up.
             if (buttonclick) {
+                buttonclick = false;
                 var peer = new System.Windows.Automation.Peers.ButtonAutomationPeer(child);
                 var invokeProv = peer.GetPattern(System.Windows.Automation.Peers.PatternInterface.Invoke)
                                      as System.Windows.Automation.Provider.IInvokeProvider;

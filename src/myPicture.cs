@@ -42,14 +42,10 @@ namespace WPA_PanoramaImage {
         }
 
         
-        /// <summary>
-        /// The setter raises "Name", not "LoadedFromLibrary", so bindings to this property are not
-        /// refreshed.
-        /// </summary>
         public bool LoadedFromLibrary {
             get { return loadedFromLibrary; }
             set { loadedFromLibrary = value; 
-            NotifyPropertyChanged("Name");}
+            NotifyPropertyChanged("LoadedFromLibrary");}
         }
 
         public string Name {
@@ -70,9 +66,7 @@ namespace WPA_PanoramaImage {
             get { return imgLittle; }
             set { 
                 imgLittle = value;
-                // Raised with a lowercase name, which does not match the ImgLittle property for
-                // binding purposes.
-                NotifyPropertyChanged("imgLittle");
+                NotifyPropertyChanged("ImgLittle");
             }
         }
         /// <summary>

@@ -504,6 +504,7 @@ namespace System.Windows.Automation.Peers
 
         void IInvokeProvider.Invoke()
         {
+            if (!owner.IsEnabled) throw new InvalidOperationException("The button is not enabled.");
             owner.OnClick();
         }
     }

@@ -21,7 +21,7 @@ namespace PhoneHost
         /// <summary>The folder that serves as the phone's picture library.</summary>
         public static string PicturesFolder { get; set; }
 
-        /// <summary>The file the camera "takes"; null cancels the camera.</summary>
+        /// <summary>The file the camera "takes"; null cancels the camera, a missing file makes it fail.</summary>
         public static string CameraPhoto { get; set; }
 
         /// <summary>Answers for the next OK/Cancel message boxes; OK when empty.</summary>

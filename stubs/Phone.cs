@@ -229,7 +229,7 @@ namespace Microsoft.Phone.Shell
 
 namespace Microsoft.Phone.Tasks
 {
-    public enum TaskResult { OK, Cancel }
+    public enum TaskResult { None, OK, Cancel }
 
     public class TaskEventArgs : EventArgs
     {
@@ -241,7 +241,7 @@ namespace Microsoft.Phone.Tasks
         public Stream ChosenPhoto { get; internal set; }
     }
 
-    /// <summary>Takes the Device's camera photo; with none set the user cancels.</summary>
+    /// <summary>Takes the Device's camera photo; with none set the user cancels; a photo file that isn't there fails (None, no photo).</summary>
     public class CameraCaptureTask
     {
         public event EventHandler<PhotoResult> Completed;
@@ -249,8 +249,8 @@ namespace Microsoft.Phone.Tasks
         public void Show()
         {
             Device.Shown("CameraCaptureTask");
-            var result = new PhotoResult { TaskResult = Device.CameraPhoto == null ? TaskResult.Cancel : TaskResult.OK };
-            if (Device.CameraPhoto != null) result.ChosenPhoto = new MemoryStream(File.ReadAllBytes(Device.CameraPhoto));
+            var result = new PhotoResult { TaskResult = Device.CameraPhoto == null ? TaskResult.Cancel : File.Exists(Device.CameraPhoto) ? TaskResult.OK : TaskResult.None };
+            if (result.TaskResult == TaskResult.OK) result.ChosenPhoto = new MemoryStream(File.ReadAllBytes(Device.CameraPhoto));
             System.Windows.Threading.Dispatcher.Main.BeginInvoke(() => { if (Completed != null) Completed(this, result); });
         }
     }

@@ -69,6 +69,10 @@ public class CreatorTests : PhoneTest
         Assert.False(Picture(0).LoadedFromLibrary);
         Assert.Equal(80, Picture(0).Width);
         Assert.True(Bar("result").IsEnabled);
+
+        Device.CameraPhoto = Path.Combine(Folder, "missing.jpg"); // the camera fails
+        Device.Tap("takeFoto");
+        Assert.Single(Overlays);
     }
 
     [Fact]
@@ -87,6 +91,7 @@ public class CreatorTests : PhoneTest
         Device.Touch(Overlays[1], 0, 0, 1, 0);
         Device.Tap("lock");
         Device.Tap("move4");
+        Device.Tap("move4"); // pressed again while the pictures still move
         Device.Wait(TimeSpan.FromMilliseconds(400));
         Assert.True(Transform(0).TranslateX >= 10 + 8 && (Transform(0).TranslateX - 10) % 4 == 0);
         Assert.Equal(20, Transform(0).TranslateY);
@@ -98,6 +103,8 @@ public class CreatorTests : PhoneTest
         Assert.True(Transform(0).TranslateY < 20);
 
         double scale = Transform(1).ScaleX;
+        Device.Tap("move3"); // zoom pressed while a move runs, then again
+        Device.Tap("zoom1");
         Device.Tap("zoom1");
         Device.Wait(TimeSpan.FromMilliseconds(400));
         Assert.True(Transform(1).ScaleX > scale * 1.02 * 1.02);
@@ -105,6 +112,7 @@ public class CreatorTests : PhoneTest
         Device.Wait(TimeSpan.FromMilliseconds(400));
         Assert.True(Transform(1).ScaleX < scale * 1.3);
         Assert.False(Picture(1).Behavior.Enabled);
+        Assert.True(Picture(0).Behavior.Enabled);
     }
 
     [Fact]
@@ -186,6 +194,11 @@ public class CreatorTests : PhoneTest
     public void ATapOnAMenuPanelClicksItsEnabledButton()
     {
         Create();
+        Device.Tap("panelTakeFoto");
+        Find<Button>("takeFoto").IsEnabled = false;
+        Device.Tap("panelTakeFoto");
+        Assert.Single(Device.Log, "CameraCaptureTask");
+
         Find<Button>("addPicture").IsEnabled = false;
         Device.Tap("panelAddPicture");
         Assert.IsType<PanoramaCreatorPage>(Device.Page);

@@ -20,6 +20,7 @@ public class HelperTests : PhoneTest
         Assert.Equal(12, shifted.PixelHeight);
         Assert.Equal(Red, shifted.Pixels[5 * 14 + 7]);
         Assert.Equal(shifted.Pixels, bm.Rotate(0, new Point(10, 20), new Point(14, 22), new Point(1, 0)).Pixels);
+        Assert.DoesNotContain(Red, bm.Rotate(0, 4, 2, 9, 0).Pixels); // (1,0) falls right of the canvas
 
         var turned = bm.Rotate(90, 2, 4, 2, 0);
         Assert.Equal(Red, turned.Pixels[6 * 12 + 7]); // (1,0) goes to (0,1), plus delta and margin
@@ -29,6 +30,12 @@ public class HelperTests : PhoneTest
         var rotated = square.Rotate(90);
         Assert.Equal(5, rotated.PixelWidth);
         Assert.Equal(Red, rotated.Pixels[3 * 5 + 2]); // (2,3)
+
+        var tall = new WriteableBitmap(6, 12);
+        tall.Pixels[10 * 6 + 2] = Red; // (2,10)
+        var lying = tall.Rotate(90);
+        Assert.Equal(12, lying.PixelWidth);
+        Assert.Contains(Red, lying.Pixels);
 
         new TextBlock().Refresh();
         Device.Wait(TimeSpan.FromMilliseconds(10));
