@@ -27,7 +27,7 @@ namespace WPA_PanoramaImage {
         public static WriteableBitmap Rotate(this WriteableBitmap bm, double Degrees, int width, int height, int deltaX, int deltaY) {
             // Target is 10 pixels larger on each axis, and deltaX and deltaY are shifted by 5
             // below, giving a 5-pixel margin on every side.
-            WriteableBitmap bmSource = new WriteableBitmap(width + 10, height + 10);
+            WriteableBitmap bmTarget = new WriteableBitmap(width + 10, height + 10);
 
             deltaX += 5;
             deltaY += 5;
@@ -41,25 +41,25 @@ namespace WPA_PanoramaImage {
 
             // Loops start at minus the offset so that target index (y + deltaY, x + deltaX) begins
             // at 0, and end where it reaches the canvas's width, so no row wraps into the next.
-            for (int y = -deltaY; y < bmSource.PixelHeight; y++)
-                for (int x = -deltaX; x < bmSource.PixelWidth - deltaX; x++) {
+            for (int y = -deltaY; y < bmTarget.PixelHeight; y++)
+                for (int x = -deltaX; x < bmTarget.PixelWidth - deltaX; x++) {
                     // Inverse mapping: for each target pixel the source pixel is looked up, which
                     // avoids holes in the result; truncation gives nearest-neighbour sampling.
                     int xOriginal = (int)((x) * CosOfAngle - (y) * SinOfAngle);
                     int yOriginal = (int)((x) * SinOfAngle + (y) * CosOfAngle);
 
-                    int indexTarget = (y + deltaY) * bmSource.PixelWidth + (x + deltaX);
+                    int indexTarget = (y + deltaY) * bmTarget.PixelWidth + (x + deltaX);
                     int indexOriginal = yOriginal * (bm.PixelWidth) + xOriginal;
 
                     // Source outside the bitmap leaves the target pixel transparent, since a new
                     // bitmap starts with zeroed pixels.
                     if (yOriginal >= 0 && xOriginal >= 0 && yOriginal < bm.PixelHeight && xOriginal < bm.PixelWidth) {
-                        if (indexTarget >= 0 && indexTarget < bmSource.Pixels.Length)
-                            bmSource.Pixels[indexTarget] = bm.Pixels[indexOriginal];
+                        if (indexTarget >= 0 && indexTarget < bmTarget.Pixels.Length)
+                            bmTarget.Pixels[indexTarget] = bm.Pixels[indexOriginal];
                     }
                 }
 
-            return bmSource;
+            return bmTarget;
         }
 
         /// <summary>
@@ -117,8 +117,8 @@ namespace WPA_PanoramaImage {
 
                     pointAngle -= radangle;
 
-                    double actualX = (double)distance * Math.Cos(pointAngle);
-                    double actualY = (double)distance * Math.Sin(pointAngle);
+                    double actualX = distance * Math.Cos(pointAngle);
+                    double actualY = distance * Math.Sin(pointAngle);
 
                     actualX += centerX;
                     // Screen y grows downward, so the mapped y is subtracted from the centre
@@ -144,22 +144,22 @@ namespace WPA_PanoramaImage {
                         Color c01 = bm.GetPixel(tX, tY1);
                         Color c11 = bm.GetPixel(tX1, tY1);
 
-                        double avgTop1 = ((double)(1 - xPercent) * c00.R) + (xPercent * c10.R);
-                        double avgTop2 = ((double)(1 - xPercent) * c00.G) + (xPercent * c10.G);
-                        double avgTop3 = ((double)(1 - xPercent) * c00.B) + (xPercent * c10.B);
+                        double avgTop1 = ((1 - xPercent) * c00.R) + (xPercent * c10.R);
+                        double avgTop2 = ((1 - xPercent) * c00.G) + (xPercent * c10.G);
+                        double avgTop3 = ((1 - xPercent) * c00.B) + (xPercent * c10.B);
 
-                        double avgTop4 = ((double)(1 - xPercent) * c00.A) + (xPercent * c10.A);
+                        double avgTop4 = ((1 - xPercent) * c00.A) + (xPercent * c10.A);
 
-                        double avgBot1 = ((double)(1 - xPercent) * c01.R) + (xPercent * c11.R);
-                        double avgBot2 = ((double)(1 - xPercent) * c01.G) + (xPercent * c11.G);
-                        double avgBot3 = ((double)(1 - xPercent) * c01.B) + (xPercent * c11.B);
+                        double avgBot1 = ((1 - xPercent) * c01.R) + (xPercent * c11.R);
+                        double avgBot2 = ((1 - xPercent) * c01.G) + (xPercent * c11.G);
+                        double avgBot3 = ((1 - xPercent) * c01.B) + (xPercent * c11.B);
 
-                        double avgBot4 = ((double)(1 - xPercent) * c01.A) + (xPercent * c11.A);
+                        double avgBot4 = ((1 - xPercent) * c01.A) + (xPercent * c11.A);
 
-                        int avg1 = (int)Math.Round(((double)(1 - yPercent) * avgTop1) + (yPercent * avgBot1));
-                        int avg2 = (int)Math.Round(((double)(1 - yPercent) * avgTop2) + (yPercent * avgBot2));
-                        int avg3 = (int)Math.Round(((double)(1 - yPercent) * avgTop3) + (yPercent * avgBot3));
-                        int avg4 = (int)Math.Round(((double)(1 - yPercent) * avgTop4) + (yPercent * avgBot4));
+                        int avg1 = (int)Math.Round(((1 - yPercent) * avgTop1) + (yPercent * avgBot1));
+                        int avg2 = (int)Math.Round(((1 - yPercent) * avgTop2) + (yPercent * avgBot2));
+                        int avg3 = (int)Math.Round(((1 - yPercent) * avgTop3) + (yPercent * avgBot3));
+                        int avg4 = (int)Math.Round(((1 - yPercent) * avgTop4) + (yPercent * avgBot4));
 
                         // Rounding cannot really leave 0..255, but the clamp keeps the byte casts
                         // below from wrapping.
