@@ -26,7 +26,7 @@ namespace WPA_PanoramaImage
         double proportion = 1.0f;
         private ApplicationBarIconButton addedButton;
         MultiTouchBehavior cropBehavior;
-        DateTime save;
+        DateTime lastChange;
         DispatcherTimer dt;
 
         public PageTestView()
@@ -150,7 +150,7 @@ namespace WPA_PanoramaImage
             else
             {
                 if(!dt.IsEnabled){
-                    save = DateTime.Now;
+                    lastChange = DateTime.Now;
                     dt.Start();
                 }
                 previewBorder.Visibility = System.Windows.Visibility.Visible;
@@ -178,7 +178,7 @@ namespace WPA_PanoramaImage
             ApplicationBarIconButton crop = getButton("crop");
             addedButton = new ApplicationBarIconButton(new Uri("icons/appbar.refresh.rest.png", UriKind.Relative));
             addedButton.Text = "redraw";
-            addedButton.Click += new EventHandler(but_Click);
+            addedButton.Click += new EventHandler(redrawButton_Click);
             ApplicationBar.Buttons.Add(addedButton);
             save.IconUri = new Uri("icons/appbar.check.rest.png", UriKind.Relative);
             crop.IconUri = new Uri("icons/appbar.cancel.rest.png", UriKind.Relative);
@@ -186,7 +186,7 @@ namespace WPA_PanoramaImage
             crop.Text = "cancel";
         }
 
-        void but_Click(object sender, EventArgs e)
+        void redrawButton_Click(object sender, EventArgs e)
         {
             draw();
         }
@@ -207,7 +207,7 @@ namespace WPA_PanoramaImage
 
         private MultiTouchBehavior addBehavior(DependencyObject obj)
         {
-            MultiTouchBehavior multiTOuchbehavior = new MultiTouchBehavior()
+            MultiTouchBehavior multiTouchBehavior = new MultiTouchBehavior()
             {
                 IsTranslateXEnabled = true,
                 IsTranslateYEnabled = true,
@@ -215,12 +215,12 @@ namespace WPA_PanoramaImage
                 MaximumScale = 5.0,
                 Enabled = true
             };
-            multiTOuchbehavior.Delta += new EventHandler(Processor_Delta);
+            multiTouchBehavior.Delta += new EventHandler(Processor_Delta);
 
             BehaviorCollection behaviors = Interaction.GetBehaviors(obj);
-            behaviors.Add(multiTOuchbehavior);
-            this.cropBehavior = multiTOuchbehavior;
-            return multiTOuchbehavior;
+            behaviors.Add(multiTouchBehavior);
+            this.cropBehavior = multiTouchBehavior;
+            return multiTouchBehavior;
         }
 
         void Processor_Delta(object sender, EventArgs e)
@@ -237,7 +237,7 @@ namespace WPA_PanoramaImage
                dt.Start(); 
             // Each touch change restarts the 5 second wait, so redrawing happens only after the
             // rectangle stops moving.
-            save = DateTime.Now;
+            lastChange = DateTime.Now;
         }
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
@@ -255,21 +255,20 @@ namespace WPA_PanoramaImage
             // ratio with Stretch Uniform.
             double x = wb.PixelWidth / previewImage.ActualWidth;
             Point[] arr=MultiTouchParent.getPoints(cropBehavior);
-            // Despite the names, minx and miny hold the largest corner coordinates and maxx and
-            // maxy the smallest, so w and h come out positive. The bounding box covers the rotated
-            // rectangle's four corners, scaled from screen units to image pixels.
-            int minx=(int)(Math.Max(arr[0].X, Math.Max(arr[1].X, Math.Max(arr[2].X, arr[3].X)))*x),
-                miny = (int)(Math.Max(arr[0].Y, Math.Max(arr[1].Y, Math.Max(arr[2].Y,arr[3].Y))) * x);
-            int maxx = (int)(Math.Min(arr[0].X, Math.Min(arr[1].X, Math.Min(arr[2].X, arr[3].X))) * x),
-                maxy = (int)(Math.Min(arr[0].Y, Math.Min(arr[1].Y, Math.Min(arr[2].Y, arr[3].Y))) * x);
-            int w =  (minx - maxx),
-                h = (miny - maxy);
+            // The bounding box covers the rotated rectangle's four corners, scaled from screen
+            // units to image pixels.
+            int maxx=(int)(Math.Max(arr[0].X, Math.Max(arr[1].X, Math.Max(arr[2].X, arr[3].X)))*x),
+                maxy = (int)(Math.Max(arr[0].Y, Math.Max(arr[1].Y, Math.Max(arr[2].Y,arr[3].Y))) * x);
+            int minx = (int)(Math.Min(arr[0].X, Math.Min(arr[1].X, Math.Min(arr[2].X, arr[3].X))) * x),
+                miny = (int)(Math.Min(arr[0].Y, Math.Min(arr[1].Y, Math.Min(arr[2].Y, arr[3].Y))) * x);
+            int w =  (maxx - minx),
+                h = (maxy - miny);
             WriteableBitmap newW = new WriteableBitmap(w, h);
             for (int i = 0; i < h; i++)
             {
                 for (int j = 0; j < w; j++)
                 {
-                    int k = j + maxx, l = i + maxy;
+                    int k = j + minx, l = i + miny;
                     int n = l * wb.PixelWidth + k;
                     // Corners can lie outside the image, so only pixels inside it are copied; the
                     // rest stay 0.
@@ -313,9 +312,8 @@ namespace WPA_PanoramaImage
         {
             // Counts down 5 seconds from the last change, rounded to tenths and never below 0;
             // draw runs once it reaches 0.
-            double x = Math.Max(0, Math.Round(TimeSpan.FromMilliseconds(5000).TotalSeconds - (DateTime.Now - save).TotalSeconds, 1));
-            string tex = x + "s until redraw";
-            remainingTime.Text = tex;
+            double x = Math.Max(0, Math.Round(TimeSpan.FromMilliseconds(5000).TotalSeconds - (DateTime.Now - lastChange).TotalSeconds, 1));
+            remainingTime.Text = x + "s until redraw";
             if(x<=0)
                 draw();
         }
@@ -325,7 +323,7 @@ namespace WPA_PanoramaImage
             getBitmapFromRect();
             dt.Stop();
             remainingTime.Text = "0s until redraw";
-            save = DateTime.Now;
+            lastChange = DateTime.Now;
         }
 
         private void updateRectangle()
