@@ -102,7 +102,7 @@ namespace WPA_PanoramaImage
             // instance are moved from the old page's grid into this page's grid.
             foreach (myPicture p in openPictures)
             {
-                ((Canvas)(p.Control.Parent as Canvas)).Children.Remove(p.Control);
+                ((Canvas)p.Control.Parent).Children.Remove(p.Control);
                 mainGrid.Children.Add(p.Control);
             }
 
@@ -547,15 +547,15 @@ namespace WPA_PanoramaImage
             }
         }
 
-        private static void WriteTo(WriteableBitmap all2, List<WriteableBitmap> wbs, List<myPicture> mps, int SupMinX, int SupMinY, double minFac)
+        private static void WriteTo(WriteableBitmap all, List<WriteableBitmap> wbs, List<myPicture> mps, int SupMinX, int SupMinY, double minFac)
         {
-            for (int x = 0; x < all2.PixelWidth; x++)
+            for (int x = 0; x < all.PixelWidth; x++)
             {
-                for (int y = 0; y < all2.PixelHeight; y++)
+                for (int y = 0; y < all.PixelHeight; y++)
                 {
                     List<Pixel> pixs = new List<Pixel>();
 
-                    int allpixel = y * all2.PixelWidth + x;
+                    int allpixel = y * all.PixelWidth + x;
 
                     for (int i = 0; i < mps.Count; i++)
                     {
@@ -605,11 +605,11 @@ namespace WPA_PanoramaImage
                     // leaves the pixel marked empty for the background fill below.
                     if (pixs.Count == 1)
                     {
-                        all2.Pixels[allpixel] = pixs[0].PixelVal;
+                        all.Pixels[allpixel] = pixs[0].PixelVal;
                     }
                     else
                     {
-                        all2.Pixels[allpixel] = getColor(pixs);
+                        all.Pixels[allpixel] = getColor(pixs);
                     }
                 }
             }
@@ -623,31 +623,30 @@ namespace WPA_PanoramaImage
             int count = 0;
             // The background colour is the per-channel mean of all non-empty pixels. If every
             // pixel is 0, count stays 0 and the divisions below are by zero.
-            foreach (int p in all2.Pixels.Where(x => x != 0))
+            foreach (int p in all.Pixels.Where(x => x != 0))
             {
                 count++;
-                // BitConverter uses the platform byte order, so bytes[0..3] are the four channels
-                // of the packed int as stored on a little-endian device. The names r, gr, b and al
-                // follow that order as the code assigns them.
+                // BitConverter uses the platform byte order, so on a little-endian device
+                // bytes[0..3] are the blue, green, red and alpha channels of the packed ARGB int.
                 byte[] bytes = BitConverter.GetBytes(p);
-                r += bytes[0];
+                b += bytes[0];
                 gr += bytes[1];
-                b += bytes[2];
+                r += bytes[2];
                 al += bytes[3];
             }
 
-            int col2 = BitConverter.ToInt32(new byte[4] { (byte)(r / count), (byte)(gr / count), (byte)(b / count), (byte)(al / count) }, 0);
+            int col2 = BitConverter.ToInt32(new byte[4] { (byte)(b / count), (byte)(gr / count), (byte)(r / count), (byte)(al / count) }, 0);
 
             Daten.BackgroundColor = col2;
 
 
             // Empty pixels are filled only after the mean is taken, so the fill colour does not
             // affect its own average.
-            for (int i = 0; i < all2.Pixels.Length; i++)
+            for (int i = 0; i < all.Pixels.Length; i++)
             {
-                if (all2.Pixels[i] == 0)
+                if (all.Pixels[i] == 0)
                 {
-                    all2.Pixels[i] = col2;
+                    all.Pixels[i] = col2;
                 }
             }
         }
@@ -729,18 +728,18 @@ namespace WPA_PanoramaImage
 
             for (int i = 0; i < amount; i++)
             {
-                DependencyObject den = VisualTreeHelper.GetChild(control, i);
+                DependencyObject child = VisualTreeHelper.GetChild(control, i);
 
-                if (den is System.Windows.Controls.Image)
+                if (child is System.Windows.Controls.Image)
                 {
-                    return den as System.Windows.Controls.Image;
+                    return child as System.Windows.Controls.Image;
                 }
 
-                DependencyObject den2 = findImage(den);
+                System.Windows.Controls.Image found = findImage(child);
 
-                if (den2 != null)
+                if (found != null)
                 {
-                    return den2 as System.Windows.Controls.Image;
+                    return found;
                 }
             }
 

@@ -189,7 +189,7 @@ namespace WPA_PanoramaImage {
 
             // Ratio of source pixels to on-screen pixels, e.g. a 2000-pixel wide picture shown 400
             // wide at scale 2 gives 2000 / 800 = 2.5.
-            this.Factor = ((double)Width) / ((double)Control.ActualWidth * Behavior.Processor.Scale);
+            this.Factor = ((double)Width) / (Control.ActualWidth * Behavior.Processor.Scale);
 
         }
 
@@ -211,7 +211,7 @@ namespace WPA_PanoramaImage {
             translateY = Behavior.Processor.Translation.Y;
             Control.SetValue(Canvas.LeftProperty, (double)XMin);
             Control.SetValue(Canvas.TopProperty, (double)YMin);
-            Behavior.Processor.resetTranslate(new Point((double)Points[0].X - XMin, (double)Points[0].Y - YMin));
+            Behavior.Processor.resetTranslate(new Point(Points[0].X - XMin, Points[0].Y - YMin));
                       
         }
         internal void resetTranslateBack() {
